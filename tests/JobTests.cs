@@ -30,6 +30,12 @@ public class JobTests
 
     private static void Play(params string[] lines) => Array.ForEach(lines, Game.Run);
 
+    private static void GoHome(params string[] gifts)
+    {
+        Play(gifts);
+        Play("give HomewardStone 2", "base 10 0 10 30", "at 10 2 10", "press F7", "at 500 0 0", "use HomewardStone", "click Go: Home 1");
+    }
+
     private static void AssertMenuClosed()
     {
         Game.Frame();
@@ -113,7 +119,7 @@ public class JobTests
     [Fact]
     public void GoTeleportsHomeForOneStone()
     {
-        Play("give HomewardStone 2", "base 10 0 10 30", "at 10 2 10", "press F7", "at 500 0 0", "use HomewardStone", "click Go: Home 1");
+        GoHome();
         Assert.Equal(new Vector3(10f, 2.5f, 10f), Game.Player.transform.position);
         Assert.Equal(1, Game.Player.GetInventory().m_inventory[0].m_stack);
         AssertMenuClosed();
@@ -122,10 +128,10 @@ public class JobTests
     [Fact]
     public void TeleportIsRefusedForFreeWhileCarryingUnteleportableItems()
     {
-        Play("give HomewardStone 2", "give Ore 1 noteleport", "base 0 0 0 30", "press F7", "at 500 0 0", "use HomewardStone", "click Go: Home 1");
+        GoHome("give Ore 1 noteleport");
         Assert.Contains("You are carrying something too heavy with magic to teleport!", Messages);
         Assert.Equal(500f, Game.Player.transform.position.x);
-        Assert.Equal(2, Game.Player.GetInventory().m_inventory[0].m_stack);
+        Assert.Equal(2, Game.Player.GetInventory().m_inventory[1].m_stack);
         AssertMenuClosed();
     }
 

@@ -200,9 +200,11 @@ namespace HomewardStone
                     return;
                 }
             }
-            _homes.Add(new Home { Name = "Home " + (_homes.Count + 1), Pos = player.transform.position });
+            int number = _homes.Count + 1;
+            while (_homes.Exists(h => h.Name == "Home " + number)) number++;
+            _homes.Add(new Home { Name = "Home " + number, Pos = player.transform.position });
             SaveHomes();
-            player.Message(MessageHud.MessageType.Center, "Saved as Home " + _homes.Count);
+            player.Message(MessageHud.MessageType.Center, "Saved as Home " + number);
         }
 
         // ---------------- menu + teleport ----------------

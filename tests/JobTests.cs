@@ -138,10 +138,11 @@ public class JobTests
     [Fact]
     public void XDeletesAHome()
     {
-        Play("base 0 0 0 100", "press F7", "at 50 0 0", "press F7", "give HomewardStone 1", "use HomewardStone", "click X 2");
-        Assert.Equal("Home 1|0|0|0", Saved);
+        Play("base 0 0 0 100", "press F7", "at 50 0 0", "press F7", "give HomewardStone 1", "use HomewardStone", "click X 1");
         Game.Frame();
-        Assert.Equal(new[] { "[Go: Home 1]", "[X]", "[Close]" }, GUI.Screen.GetRange(2, 3));
+        Assert.Equal(new[] { "[Go: Home 2]", "[X]", "[Close]" }, GUI.Screen.GetRange(2, 3));
+        Play("click Close", "at 0 0 0", "press F7");
+        Assert.Equal("Home 2|50|0|0;Home 3|0|0|0", Saved);
     }
 
     [Fact]

@@ -182,8 +182,7 @@ namespace HomewardStone
         private void MarkHome()
         {
             Player player = Player.m_localPlayer;
-            bool inArea = EffectArea.IsPointInsideArea(player.transform.position, EffectArea.Type.PlayerBase, 0f);
-            if (!inArea)
+            if (!EffectArea.IsPointInsideArea(player.transform.position, EffectArea.Type.PlayerBase, 0f))
             {
                 player.Message(MessageHud.MessageType.Center, "You can only save a home inside an established base (near a workbench).");
                 return;

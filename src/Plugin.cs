@@ -176,7 +176,7 @@ namespace HomewardStone
                     home.Pos.z.ToString(CultureInfo.InvariantCulture)
                 }));
             }
-            player.m_customData[SaveKey] = string.Join(";", entries.ToArray());
+            player.m_customData[SaveKey] = string.Join(";", entries);
         }
 
         private void MarkHome()
